@@ -214,7 +214,7 @@ namespace ObriNix
         private bool _fSafeForInitializing = true;
 
         private const string _IID_IDispatch = "{00020400-0000-0000-C000-000000000046}";
-        private const string _IID_IDispatchEx = "{a6ef9860-c720-11d0-9337-00a0c90dcaa9}";
+        private const string _IID_IDispatchEx = "{A6EF9860-C720-11D0-9337-00A0C90DCAA9}";
         private const string _IID_IPersistStorage = "{0000010A-0000-0000-C000-000000000046}";
         private const string _IID_IPersistStream = "{00000109-0000-0000-C000-000000000046}";
         private const string _IID_IPersistPropertyBag = "{37D84F60-42CB-11CE-8135-00AA004BB851}";
@@ -230,7 +230,7 @@ namespace ObriNix
         public GMapActiveXCtrl(){
             InitializeComponent();
             
-            SearchTool.SendToBack();
+            SearchTool.BringToFront();
             SearchTool.Visible = false;
 
             this.Coordinates.Parent = this.gmap;
@@ -321,7 +321,7 @@ namespace ObriNix
         {
             int Rslt = E_FAIL;
 
-            string strGUID = riid.ToString("B");
+            string strGUID = riid.ToString("B").ToUpperInvariant();
             pdwSupportedOptions = INTERFACESAFE_FOR_UNTRUSTED_CALLER | INTERFACESAFE_FOR_UNTRUSTED_DATA;
             switch (strGUID)
             {
@@ -354,7 +354,7 @@ namespace ObriNix
             int Rslt = E_FAIL;
 
 
-            string strGUID = riid.ToString("B");
+            string strGUID = riid.ToString("B").ToUpperInvariant();
             switch (strGUID)
             {
                 case _IID_IDispatch:
@@ -456,7 +456,7 @@ namespace ObriNix
 
         public bool AddMarkerByLatLng(int tag, double Lat, double Lng, string tipInfo)
         {
-            if (m_MarkerDic.ContainsKey(tag))
+            if (m_MarkerDic.ContainsKey(tag) && FindMarker(tag) != null)
             {
                 GMapMarker oldMarker = FindMarker(tag);
                 oldMarker.Position = new PointLatLng(Lat, Lng);
@@ -496,7 +496,7 @@ namespace ObriNix
                 return false;
             }
 
-            m_MarkerDic.Add(tag, makr_item);
+            m_MarkerDic[tag] = makr_item;
             gmap.ZoomAndCenterMarkers(markersOverlay.Id);
             return true;
         }
@@ -513,7 +513,7 @@ namespace ObriNix
 
         public void HideSearchToolBar(bool hide)
         {
-            SearchBarVisible = hide; 
+            SearchBarVisible = !hide; 
         }
 
         public void SetMarkerTooltipMode(int mode)
@@ -684,6 +684,7 @@ namespace ObriNix
                         }
                     }
                     jr.Close();
+                    File.WriteAllText(JsonDataFile, jobj.ToString());
                 }
                 sr.Close();
             }
@@ -701,9 +702,9 @@ namespace ObriNix
         public bool UpdateMarkerInfo(int tagId, string info, int img = 0)
         {
             GMapMarker targetMarker = FindMarker(tagId);
-            MarkerItemInfo targetItem = m_MarkerDic[tagId];
             if (targetMarker == null)
                 return false;
+            MarkerItemInfo targetItem = m_MarkerDic[tagId];
 
             targetItem.Info = info;
             m_MarkerDic[tagId] = targetItem;    // More quicker than LINQ
