@@ -111,14 +111,14 @@ namespace GMap.NET.WindowsForms
             var points = Overlays.Where(o => o.Id == overlayId).SelectMany(o => o.Markers).Where(m => m.IsVisible).Select(m =>
             {
                 MercatorProjection.FromLatLngToPixel(m.Position, 0, out double x, out double y);
-                return new PointF((float)x, (float)y);
+                return (X: x, Y: y);
             }).ToList();
             if (points.Count == 0)
             {
                 return false;
             }
 
-            float left = points.Min(p => p.X), right = points.Max(p => p.X), top = points.Min(p => p.Y), bottom = points.Max(p => p.Y);
+            double left = points.Min(p => p.X), right = points.Max(p => p.X), top = points.Min(p => p.Y), bottom = points.Max(p => p.Y);
             Position = MercatorProjection.FromPixelToLatLng((left + right) / 2.0, (top + bottom) / 2.0, 0);
             Zoom = MaxZoom;
             while (Zoom > MinZoom && ((right - left) * Math.Pow(2, Zoom) > Width - 2 * MarkersMargin || (bottom - top) * Math.Pow(2, Zoom) > Height - 2 * MarkersMargin))
