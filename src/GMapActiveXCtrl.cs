@@ -150,7 +150,7 @@ namespace ObriNix
         private System.Windows.Forms.Label Coordinates;
         private GMap.NET.WindowsForms.GMapControl gmap;
         private System.Windows.Forms.ToolStripButton ToolBarControl;
-        private System.Windows.Forms.ContextMenuStrip MarkInfoContextMenu;
+        private MapContextMenus MarkInfoContextMenu;
         private System.Windows.Forms.ToolStripMenuItem Information;
         private System.Windows.Forms.ToolStripMenuItem Delete;
         private System.Windows.Forms.ToolStripMenuItem Refreshes;
@@ -486,7 +486,7 @@ namespace ObriNix
             makr_item.TagName = tipInfo;
             makr_item.Initialized = true;
 
-            if (markersOverlay.Markers.Count <= MAX_MARKER_NUM)
+            if (markersOverlay.Markers.Count < MAX_MARKER_NUM)
             {
                 markersOverlay.Markers.Add(imgMarker);
             }
@@ -842,8 +842,8 @@ namespace ObriNix
         private void SearchResult_SelectedIndexChanged(object sender, EventArgs e)
         {
             int index = SearchResults.SelectedIndex;
-            MarkSearchedResults(index);
             marker.IsVisible = true;
+            MarkSearchedResults(index);
         }
 
         /// <summary>
@@ -864,7 +864,7 @@ namespace ObriNix
             imgMarker.ToolTip.TextPadding = new Size(16, 16);
 
             // 加入Marker覆盖图层
-            if (markersOverlay.Markers.Count <= MAX_MARKER_NUM)
+            if (markersOverlay.Markers.Count < MAX_MARKER_NUM)
             {
                 markersOverlay.Markers.Add(imgMarker);
             }
@@ -935,7 +935,8 @@ namespace ObriNix
 
             string result = GMap.NET.MapProviders.HttpMethods.GaoDeHttpGet(string.Format("&keywords={0}&city={1}", addr, city));
 
-            Clipboard.SetText(result);
+            if (!string.IsNullOrEmpty(result))
+                Clipboard.SetText(result);
             JsonStringParsed(result);                           // 处理标记信息
         }
 
@@ -965,12 +966,16 @@ namespace ObriNix
             LocationLatLngDic.TryGetValue((string)locations[num], out point);
             marker.Position = point;
             marker.ToolTipText = locations[num].ToString();
+            if (!markersOverlay.Markers.Contains(marker))
+                markersOverlay.Markers.Add(marker);
             gmap.ZoomAndCenterMarkers(markersOverlay.Id);
         }
 
         private void JsonStringParsed(string jsonStr)
         {
             Newtonsoft.Json.Linq.JObject jobj = null;
+            locations.Clear();
+            LocationLatLngDic.Clear();
             if (string.IsNullOrEmpty(jsonStr))
                 return;
 
@@ -984,8 +989,6 @@ namespace ObriNix
             {
                 Newtonsoft.Json.Linq.JArray jarray = Newtonsoft.Json.Linq.JArray.Parse(jobj["pois"].ToString());
 
-                locations.Clear();
-                LocationLatLngDic.Clear();
                 for (int i = 0; i < jarray.Count; i++)
                 {
                     Newtonsoft.Json.Linq.JObject js_pois = Newtonsoft.Json.Linq.JObject.Parse(jarray[i].ToString());
@@ -1124,6 +1127,10 @@ namespace ObriNix
         {
             public GMapMarker gmarker;
 
+            public MapContextMenus(System.ComponentModel.IContainer container) : base(container)
+            {
+            }
+
             public void Show(ref GMap.NET.WindowsForms.GMapMarker marker, Point pt)
             {
                 gmarker = marker;
@@ -1221,11 +1228,14 @@ namespace ObriNix
                     item.Initialized = true;
                     m_MarkerDic[addFrm.Tags] = item;
 
-                    MarkerItemInfo jsonItem = new MarkerItemInfo();
+                    MarkerItemInfo jsonItem = item;
                     jsonItem.Info = addFrm.MarkInfo;
-                    jsonItem.Lat = CurrentLat;
-                    jsonItem.Lng = CurrentLng;
+                    jsonItem.Lat = addFrm.Lat;
+                    jsonItem.Lng = addFrm.Lng;
                     jsonItem.TagID = addFrm.Tags;
+                    jsonItem.Address = addFrm.MarkInfo;
+                    jsonItem.MarkIcon = addFrm.MarkImageIndex;
+                    jsonItem.MarkIconFilePath = addFrm.MarkImageFilePath;
                     ModifyJsonData(jsonItem);
                 }
             }
@@ -1332,7 +1342,7 @@ namespace ObriNix
             this.hmiSettings = new System.Windows.Forms.ToolStripMenuItem();
             this.mqttSettings = new System.Windows.Forms.ToolStripMenuItem();
             this.cancelMenuItem = new System.Windows.Forms.ToolStripMenuItem();
-            this.MarkInfoContextMenu = new System.Windows.Forms.ContextMenuStrip(this.components);
+            this.MarkInfoContextMenu = new MapContextMenus(this.components);
             this.Information = new System.Windows.Forms.ToolStripMenuItem();
             this.Delete = new System.Windows.Forms.ToolStripMenuItem();
             this.Refreshes = new System.Windows.Forms.ToolStripMenuItem();
@@ -1721,7 +1731,8 @@ namespace ObriNix
                 dlg.FilterIndex = 1;
                 if (dlg.ShowDialog() == DialogResult.OK)
                 {
-                    this.MarkerImg = Image.FromFile(dlg.FileName);
+                    using (Image file = Image.FromFile(dlg.FileName))
+                        this.MarkerImg = new Bitmap(file);
                     this.MarkImageIndex = 4;
                     this.MarkImageFilePath = dlg.FileName;
                 }

@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
+using GMap.NET;
 using GMap.NET.WindowsForms;
 using Xunit;
 
@@ -53,23 +54,35 @@ namespace GMapActiveX.Tests
             Results.DroppedDown = false;
         }
 
+        // The visible markers that lie inside the map's view
+        private GMapMarker[] Shown()
+        {
+            PointLatLng topLeft = Map.FromLocalToLatLng(0, 0), bottomRight = Map.FromLocalToLatLng(Map.Width, Map.Height);
+            return Markers.Where(m => m.IsVisible && m.Position.Lat <= topLeft.Lat && m.Position.Lat >= bottomRight.Lat && m.Position.Lng >= topLeft.Lng && m.Position.Lng <= bottomRight.Lng).ToArray();
+        }
+
         [Fact]
-        public void Search_ListsThePlacesFound_AndMarkPutsAMarkerOnTheChosenOne()
+        public void Search_ListsThePlacesFound_ShowsTheChosenOne_AndMarkPutsAMarkerThere()
         {
             Search("Square", PlaceUrl.Value);
             Assert.Equal(new[] { "People's Square", "Tiananmen Square" }, Results.Items.Cast<string>());
 
             Results.SelectedIndex = 1;
-            Field<ToolStripButton>("SetMarker").PerformClick();
+            Assert.Equal("Tiananmen Square", Assert.Single(Shown()).ToolTipText);
 
-            GMapMarker marker = Assert.Single(Markers);
-            Assert.Equal("Tiananmen Square", marker.ToolTipText);
+            Field<ToolStripButton>("SetMarker").PerformClick();
+            GMapMarker marker = Assert.Single(Shown());
+            Assert.Equal((1, "Tiananmen Square"), ((int)marker.Tag, marker.ToolTipText));
             Assert.Equal((39.9055, 116.3975), (marker.Position.Lat, marker.Position.Lng));
+
+            Results.SelectedIndex = 0;
+            Assert.Equal(new[] { "Tiananmen Square", "People's Square" }, Shown().Select(m => m.ToolTipText).OrderByDescending(t => t));
         }
 
         [Fact]
-        public void Search_ForAKeywordThatNothingMatches_ListsNothing()
+        public void Search_ForAKeywordThatNothingMatches_ListsNothing_NotTheResultsBefore()
         {
+            Search("Square", PlaceUrl.Value);
             Search("Eiffel", PlaceUrl.Value);
 
             Assert.Empty(Results.Items);
