@@ -472,7 +472,7 @@ namespace ObriNix
                 return true;
             }
 
-            MarkerItemInfo makr_item = new MarkerItemInfo(tag);
+            MarkerItemInfo mark_item = new MarkerItemInfo(tag);
             GMapMarkerImage imgMarker = new GMapMarkerImage(new PointLatLng(Lat, Lng), bitmapG);
             imgMarker.ToolTipText = tipInfo;
             imgMarker.Tag = tag;
@@ -481,10 +481,10 @@ namespace ObriNix
             imgMarker.ToolTip.Stroke = Pens.Black;
             imgMarker.ToolTip.TextPadding = new Size(16, 16);
 
-            makr_item.Lat = Lat;
-            makr_item.Lng = Lng;
-            makr_item.TagName = tipInfo;
-            makr_item.Initialized = true;
+            mark_item.Lat = Lat;
+            mark_item.Lng = Lng;
+            mark_item.TagName = tipInfo;
+            mark_item.Initialized = true;
 
             if (markersOverlay.Markers.Count < MAX_MARKER_NUM)
             {
@@ -496,7 +496,7 @@ namespace ObriNix
                 return false;
             }
 
-            m_MarkerDic[tag] = makr_item;
+            m_MarkerDic[tag] = mark_item;
             gmap.ZoomAndCenterMarkers(markersOverlay.Id);
             return true;
         }
@@ -1077,7 +1077,7 @@ namespace ObriNix
                 return true;
             }
 
-            MarkerItemInfo makr_item = new MarkerItemInfo(tag);
+            MarkerItemInfo mark_item = new MarkerItemInfo(tag);
             GMapMarkerImage imgMarker = new GMapMarkerImage(new PointLatLng(lnglat.Lat, lnglat.Lng), bitmapB);
             imgMarker.ToolTipText = tipText;
             imgMarker.Tag = tag;
@@ -1086,9 +1086,9 @@ namespace ObriNix
             imgMarker.ToolTip.Stroke = Pens.Black;
             imgMarker.ToolTip.TextPadding = new Size(16, 16);
 
-            makr_item.Lat = lnglat.Lat;
-            makr_item.Lng = lnglat.Lng;
-            makr_item.TagName = tipText;
+            mark_item.Lat = lnglat.Lat;
+            mark_item.Lng = lnglat.Lng;
+            mark_item.TagName = tipText;
 
             if (markersOverlay.Markers.Count <= MAX_MARKER_NUM)
             {
@@ -1100,7 +1100,7 @@ namespace ObriNix
                 return false;
             }
 
-            m_MarkerDic.Add(tag, makr_item);
+            m_MarkerDic.Add(tag, mark_item);
             gmap.ZoomAndCenterMarkers(markersOverlay.Id);
             return true;
         }
