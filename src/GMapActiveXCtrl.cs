@@ -739,7 +739,7 @@ namespace ObriNix
                     break;
             }
             
-            (markersOverlay.Control as GMapControl).Refresh();
+            markersOverlay.Control.Refresh();
             return true;
         }
 
