@@ -1706,7 +1706,7 @@ namespace ObriNix
                 }
 
                 OpenFileDialog dlg = new OpenFileDialog();
-                switch (ObriNix.GMapActiveXCtrl.AddMarkerFrm.LanguageSetting)
+                switch (LanguageSetting)
                 {
                     case (uint)Language.ENGLISH:
                         dlg.Title = "Please Select an Image File";
