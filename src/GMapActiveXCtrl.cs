@@ -238,7 +238,7 @@ namespace ObriNix
             this.gmap.DisableFocusOnMouseEnter = true;
 
             // 控件語言版本 
-            LANGUAGES = 1;
+            LANGUAGES = (uint)Language.SIMPLECHINESE;
 
             this.Separator4.Visible = false;
 
@@ -1597,7 +1597,7 @@ namespace ObriNix
         private class AddMarkerFrm : Form
         {
             #region Private Variables      
-            public static uint LanguageSetting = 1;
+            public static uint LanguageSetting = (uint)Language.SIMPLECHINESE;
             public double Lat;
             public double Lng;
             public Image MarkerImg;
